@@ -213,8 +213,8 @@ namespace FenraTro
                     Out();
                 }
                 // This check runs after the end check on the same tick. With TimeValue 30 the
-                // warning shows on the 29th tick, one minute before the end, not five minutes.
-                if(_time == TimeValue-1)
+                // warning shows on the 25th tick, five minutes before the end.
+                if(_time == TimeValue-5)
                 {
                     MessageOptions opt = new MessageOptions()
                     {

@@ -385,9 +385,9 @@ namespace FocusSettings
 		private async void CheckTimeBrokerService()
 		{
 			RegistryKey key = Registry.LocalMachine.OpenSubKey("SYSTEM\\ControlSet001\\Services\\TimeBrokerSvc");
-			// The Start value is read as a string and any value containing the digit 4 counts as
-			// acceptable; only other values raise the warning.
-			string start = (string)key.GetValue("Start");
+			// The Start value, a number, is read as its text and any value containing the digit 4
+			// counts as acceptable; only other values raise the warning.
+			string start = key.GetValue("Start").ToString();
 			if (!start.Contains("4"))
 			{
 				MessageDialogResult result = await _dialogCoordinator.ShowMessageAsync(this, (string)Application.Current.FindResource("Warning"), (string)Application.Current.FindResource("DeviceDriver"));

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace FenraTro
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Windows.Input;
+
+namespace Commands
+{
+    public class DelegateCommand : ICommand
+    {
+        private readonly Action<object> _execute;
+
+        public DelegateCommand(Action<object> execute) => _execute = execute;
+
+        public event EventHandler CanExecuteChanged
+        {
+            add { }
+            remove { }
+        }
+
+        public bool CanExecute(object parameter) => true;
+
+        public void Execute(object parameter) => _execute(parameter);
+    }
+}

@@ -1,0 +1,10 @@
+namespace FenraTro
+{
+    public enum TaskBarLocation
+    {
+        Top,
+        Bottom,
+        Left,
+        Right
+    }
+}
