@@ -1,22 +1,12 @@
 using System;
-using System.Windows.Input;
+using Commands;
 
 namespace FenraTro
 {
-    public class RelayCommand : ICommand
+    public class RelayCommand : DelegateCommand
     {
-        private readonly Action _execute;
-
-        public RelayCommand(Action execute) => _execute = execute;
-
-        public event EventHandler CanExecuteChanged
+        public RelayCommand(Action execute) : base(parameter => execute())
         {
-            add { }
-            remove { }
         }
-
-        public bool CanExecute(object parameter) => true;
-
-        public void Execute(object parameter) => _execute();
     }
 }
