@@ -319,9 +319,8 @@ namespace FenraTro
         {
             //To make this app can run on the Desktop over the original app
             File.WriteAllText(GlobalPath.temp, obj as string);
+            //returns once helper.exe has read the file and started the app.
             RunAsDesktop.RunAsDesktopUser(GlobalPath.PathtoHelper);
-            //let helper.exe read a file which will store the information need to be read.
-            System.Threading.Thread.Sleep(400);
             File.Delete(GlobalPath.temp);
         }
 

@@ -49,6 +49,9 @@ namespace FenraTro
         private static extern bool CreateProcessWithTokenW(IntPtr token, int logonFlags, string applicationName, string commandLine, int creationFlags, IntPtr environment, string currentDirectory, ref STARTUPINFO startupInfo, out PROCESS_INFORMATION processInformation);
 
         [DllImport("kernel32.dll")]
+        private static extern uint WaitForSingleObject(IntPtr handle, uint milliseconds);
+
+        [DllImport("kernel32.dll")]
         private static extern bool CloseHandle(IntPtr handle);
 
         public static void RunAsDesktopUser(string fileName)
@@ -62,6 +65,7 @@ namespace FenraTro
             var startupInfo = new STARTUPINFO { cb = Marshal.SizeOf(typeof(STARTUPINFO)) };
             if (!CreateProcessWithTokenW(token, 0, fileName, null, 0, IntPtr.Zero, Path.GetDirectoryName(fileName), ref startupInfo, out PROCESS_INFORMATION info))
                 throw new Win32Exception();
+            WaitForSingleObject(info.hProcess, uint.MaxValue);
             CloseHandle(info.hProcess);
             CloseHandle(info.hThread);
             CloseHandle(token);

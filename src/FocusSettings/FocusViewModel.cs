@@ -6,6 +6,7 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -359,6 +360,8 @@ namespace FocusSettings
 					// icon file.
 					bitmap.Save(GlobalPath.saveIconPath + "/" + app.AppName + StringLookup.Resources.WWITmHXTEk(1618), ImageFormat.Png);
 				}
+				Array.ForEach(icons, (Icon i) => i.Dispose());
+				icon.Dispose();
 			}
 			new Desktop(ListViewApp, ImagePath, TimeValue, BlockWebsite, DisableTask).Show();
 			// The settings window is only hidden, not closed, so this view model and its list stay
@@ -386,9 +389,10 @@ namespace FocusSettings
 		{
 			RegistryKey key = Registry.LocalMachine.OpenSubKey("SYSTEM\\ControlSet001\\Services\\TimeBrokerSvc");
 			// The Start value, a number, is read as its text and any value containing the digit 4
-			// counts as acceptable; only other values raise the warning.
-			string start = key.GetValue("Start").ToString();
-			if (!start.Contains("4"))
+			// counts as acceptable, as does a missing service; only other values raise the warning.
+			string start = key?.GetValue("Start")?.ToString();
+			key?.Dispose();
+			if (start != null && !start.Contains("4"))
 			{
 				MessageDialogResult result = await _dialogCoordinator.ShowMessageAsync(this, (string)Application.Current.FindResource("Warning"), (string)Application.Current.FindResource("DeviceDriver"));
 				if (result == MessageDialogResult.Affirmative)
@@ -406,7 +410,7 @@ namespace FocusSettings
 			try
 			{
 				string version = await DownloadTextAsync(GlobalPath.UpdateLink);
-				if (Convert.ToDouble(version) > 11.0)
+				if (Convert.ToDouble(version, CultureInfo.InvariantCulture) > 11.0)
 				{
 					MessageDialogResult result = await _dialogCoordinator.ShowMessageAsync(this, (string)Application.Current.FindResource("Warning"), (string)Application.Current.FindResource("WantUpdate"), MessageDialogStyle.AffirmativeAndNegative);
 					if (result == MessageDialogResult.Affirmative)
