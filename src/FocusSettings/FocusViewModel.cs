@@ -263,15 +263,15 @@ namespace FocusSettings
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public FocusViewModel(System.Windows.Window e, IDialogCoordinator h)
+		public FocusViewModel(System.Windows.Window window, IDialogCoordinator dialogCoordinator)
 		{
 			_allowedProcessNames = new List<string>();
 			_timeValue = 2;
 			ListViewApp = new ObservableCollection<AppInfo>();
 			Languages.ApplyLanguage(StringLookup.Resources.WWITmHXTEk(2044));
 			System.IO.Directory.CreateDirectory(GlobalPath.saveIconPath);
-			_window = e;
-			_dialogCoordinator = h;
+			_window = window;
+			_dialogCoordinator = dialogCoordinator;
 			SelectAppCommand = new RelayCommand(OnSelectApp);
 			SelectPictureCommand = new RelayCommand(OnSelectPicture);
 			StartDesktopCommand = new RelayCommand(OnStartDesktop);
