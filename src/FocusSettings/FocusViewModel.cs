@@ -290,13 +290,12 @@ namespace FocusSettings
 			openFileDialog.Multiselect = true;
 			if (openFileDialog.ShowDialog() == true)
 			{
-				string[] fileNames = openFileDialog.FileNames;
-				foreach (string text in fileNames)
+				foreach (string fileName in openFileDialog.FileNames)
 				{
 					ListViewApp.Add(new AppInfo
 					{
-						AppName = Path.GetFileName(text),
-						AppPath = text
+						AppName = Path.GetFileName(fileName),
+						AppPath = fileName
 					});
 				}
 			}
@@ -331,8 +330,7 @@ namespace FocusSettings
 				// before matching.
 				_allowedProcessNames.Add(app.AppName.Replace(StringLookup.Resources.WWITmHXTEk(230), "").ToLower());
 			}
-			Process[] processes = Process.GetProcesses();
-			foreach (Process process in processes)
+			foreach (Process process in Process.GetProcesses())
 			{
 				// Any one selected program already running stops the start entirely; no icons are
 				// written and no focus desktop is shown.
@@ -488,7 +486,7 @@ namespace FocusSettings
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void LoadDataOnDispatcher()
 		{
-			Application.Current.Dispatcher.Invoke(new Action(LoadData));
+			Application.Current.Dispatcher.Invoke(LoadData);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -498,22 +496,21 @@ namespace FocusSettings
 			// line is treated as a website and appended to BlockWebsite.
 			if (File.Exists(GlobalPath.dataFile))
 			{
-				string[] array = File.ReadAllLines(GlobalPath.dataFile);
-				foreach (string text in array)
+				foreach (string line in File.ReadAllLines(GlobalPath.dataFile))
 				{
-					if (File.Exists(text))
+					if (File.Exists(line))
 					{
 						ListViewApp.Add(new AppInfo
 						{
-							AppName = Path.GetFileName(text),
-							AppPath = text
+							AppName = Path.GetFileName(line),
+							AppPath = line
 						});
 					}
 					else
 					{
 						// When BlockWebsite starts as null, concatenation treats it as empty, so
 						// the first website has no leading line break.
-						BlockWebsite = BlockWebsite + text + Environment.NewLine;
+						BlockWebsite = BlockWebsite + line + Environment.NewLine;
 					}
 				}
 				if (BlockWebsite != null)
@@ -525,12 +522,11 @@ namespace FocusSettings
 			}
 			// Saved program icons from earlier sessions are deleted at load time; StartDesktop
 			// writes a fresh set before each session.
-			string[] files = System.IO.Directory.GetFiles(GlobalPath.saveIconPath);
-			foreach (string text2 in files)
+			foreach (string file in System.IO.Directory.GetFiles(GlobalPath.saveIconPath))
 			{
-				if (new FileInfo(text2).Extension.ToLower() == StringLookup.Resources.WWITmHXTEk(1618))
+				if (new FileInfo(file).Extension.ToLower() == StringLookup.Resources.WWITmHXTEk(1618))
 				{
-					File.Delete(text2);
+					File.Delete(file);
 				}
 			}
 		}
