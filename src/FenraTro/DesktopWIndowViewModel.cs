@@ -9,7 +9,6 @@ using System.Windows.Threading;
 using ToastNotifications.Core;
 using WindowsDesktop;
 using PSHostsFile;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
 namespace FenraTro
@@ -177,7 +176,6 @@ namespace FenraTro
             }
         }
         #endregion
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public DesktopWindowViewModel(Window window, ObservableCollection<AppInfo> appInfos, string imagePath, ToolBarTray toolbartray, Button btnshutdown, int timevalue, string blockwebiste)
         {
             _time = 1;
@@ -230,7 +228,6 @@ namespace FenraTro
             ShutdownCommand = new RelayCommand(() => Out());
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         async Task ProcessAppsList() => await Task.Run(() =>
         {
             foreach (var item in _appInfos)
@@ -311,10 +308,8 @@ namespace FenraTro
             // written, the exception ends this task after the desktop is already laid out.
             BlockWebsite();
         });
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void Press(object obj) => OpenProcess(obj);
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void OpenProcess(object obj)
         {
             //To make this app can run on the Desktop over the original app
@@ -324,7 +319,6 @@ namespace FenraTro
             File.Delete(GlobalPath.temp);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         TaskBarLocation DetectTaskbar()
         {
             var location = TaskBarLocation.Bottom;
@@ -365,7 +359,6 @@ namespace FenraTro
             return location;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void Out()
         {
             // The saved data holds each allowed app path, then the block list as its last line.
@@ -400,7 +393,6 @@ namespace FenraTro
             Application.Current.Shutdown();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void BlockWebsite()
         {
             // Any read-only or hidden flag on the hosts file is cleared so the entries can be

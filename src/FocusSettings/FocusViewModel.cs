@@ -10,7 +10,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
@@ -262,7 +261,6 @@ namespace FocusSettings
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public FocusViewModel(System.Windows.Window window, IDialogCoordinator dialogCoordinator)
 		{
 			_allowedProcessNames = new List<string>();
@@ -282,7 +280,6 @@ namespace FocusSettings
 			UpdateCommnand = new RelayCommand(Update);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SelectApps()
 		{
 			OpenFileDialog openFileDialog = new OpenFileDialog();
@@ -301,7 +298,6 @@ namespace FocusSettings
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SelectPicture()
 		{
 			OpenFileDialog openFileDialog = new OpenFileDialog();
@@ -312,7 +308,6 @@ namespace FocusSettings
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private async void StartDesktop()
 		{
 			// Eight or more selected programs is refused before anything else runs; seven is the
@@ -367,7 +362,6 @@ namespace FocusSettings
 			_window.Hide();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private async Task InitializeAsync()
 		{
 			// This call is async void and is not awaited, so its warning dialog can appear while
@@ -382,7 +376,6 @@ namespace FocusSettings
 			await Task.Run(() => LoadDataOnDispatcher());
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private async void CheckTimeBrokerService()
 		{
 			RegistryKey key = Registry.LocalMachine.OpenSubKey("SYSTEM\\ControlSet001\\Services\\TimeBrokerSvc");
@@ -401,7 +394,6 @@ namespace FocusSettings
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private async Task CheckUpdateAsync()
 		{
 			bool failed = false;
@@ -431,7 +423,6 @@ namespace FocusSettings
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private async Task<string> DownloadTextAsync(string link)
 		{
 			// A new HttpClient is created and disposed for each check; checks are user-triggered,
@@ -442,31 +433,26 @@ namespace FocusSettings
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnSelectApp()
 		{
 			SelectApps();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnSelectPicture()
 		{
 			SelectPicture();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnStartDesktop()
 		{
 			StartDesktop();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private async void Load()
 		{
 			await InitializeAsync();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void DeleteSelectedApp(object para)
 		{
 			// The parameter is unboxed as int, so the command must be passed a boxed int index; -1
@@ -477,19 +463,16 @@ namespace FocusSettings
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private async void Update()
 		{
 			await CheckUpdateAsync();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void LoadDataOnDispatcher()
 		{
 			Application.Current.Dispatcher.Invoke(LoadData);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void LoadData()
 		{
 			// Each saved line that names an existing file becomes an allowed program; every other
